@@ -1,6 +1,5 @@
 using Csla.Data;
 using Csla.Server;
-using CALLAREL.Common.Modules.Security.Library.Extensions;
 using GardeTro.Dal;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,5 +1,4 @@
 using Csla.Server;
-using CALLAREL.Common.Modules.Security.Library.Extensions;
 using GardeTro.Dal;
 using System;
 using System.Data;

@@ -4,7 +4,6 @@ using System.Text;
 using Csla.Server;
 using Csla.Data;
 using GardeTro.Dal;
-using CALLAREL.Common.Modules.Security.Library.Extensions;
 using System.Data.SqlClient;
 using System.Data;
 
