@@ -40,7 +40,7 @@ CREATE TABLE dbo.foodimg (
 CREATE TABLE dbo.menucard (
     menucardid serial PRIMARY KEY,
     branchid int NOT NULL REFERENCES dbo.branch,
-    parentmenucardid int REFERENCES dbo.menucard,
+    parentmenucardid int,
     menuitemcode text,
     menucarddescript text,
     menucarddescriptshort text,
