@@ -129,7 +129,9 @@ namespace GardeTro.DalAdoFactory.Tests
             Assert.Equal(("MC-1", 12.50m, 9.75m, "MC-1.png"), (fetched.MenuItemCode, fetched.Price, fetched.Price2, fetched.ImageName));
             Assert.Equal(new byte[] { 7 }, fetched.FoodImg);
             Assert.Equal(item.LastChanged, fetched.LastChanged);
-            Assert.Contains(dal.Fetch(), m => m.MenuCardId == child.MenuCardId && m.ParentMenuCardId == item.MenuCardId);
+            var listed = dal.Fetch().Where(m => m.MenuItemCode.StartsWith("MC-")).OrderBy(m => m.MenuCardId).ToList();
+            Assert.Equal(new int?[] { 0, item.MenuCardId }, listed.Select(m => m.ParentMenuCardId));
+            Assert.Equal(new int?[] { item.FoodImgId, 0 }, listed.Select(m => m.FoodImgId));
 
             fetched.Price = 14m;
             fetched.ModifiedBy = "test";
@@ -189,15 +191,18 @@ namespace GardeTro.DalAdoFactory.Tests
             var dal = f.Get<IRoleDal>();
             var first = NewRole("Chef");
             var second = NewRole("Waiter");
+            var third = NewRole("Runner");
             Assert.Equal(first.RoleRank + 1, second.RoleRank);
             Assert.Equal(8, second.LastChanged.Length);
             var user = NewUser("role.user");
             Grant(user, second);
+            Grant(user, third);
 
             var ofUser = dal.Fetch(user.UserId);
-            Assert.Equal(("Waiter", second.RoleRank, 1), (ofUser.Single().RoleName, ofUser.Single().RoleRank, ofUser.Single().RoleType));
+            Assert.Equal(new[] { ("Waiter", second.RoleRank, 1), ("Runner", third.RoleRank, 1) }, ofUser.Select(r => (r.RoleName, r.RoleRank, r.RoleType)));
             var visible = dal.Fetch("role.user").Select(r => r.RoleId).ToList();
             Assert.Contains(second.RoleId, visible);
+            Assert.Contains(third.RoleId, visible);
             Assert.DoesNotContain(first.RoleId, visible);
             Assert.Empty(dal.Fetch("nobody"));
         }
