@@ -70,9 +70,6 @@ namespace SqlServer
                         case 0x03:
                             await RpcAsync(payload, reply);
                             break;
-                        case 0x06: // attention: acknowledge
-                            Done(reply, 0xFD, 0x20);
-                            break;
                         default:
                             Error(reply, "Only stored-procedure calls are supported.");
                             Done(reply, 0xFD, 0x02);
@@ -291,12 +288,10 @@ namespace SqlServer
                     if (length == 0) return null;
                     return type switch
                     {
-                        0x26 => length switch { 1 => (object)data[0], 2 => BitConverter.ToInt16(data), 4 => BitConverter.ToInt32(data), _ => BitConverter.ToInt64(data) },
+                        0x26 => BitConverter.ToInt32(data),
                         0x68 => data[0] != 0,
                         0x24 => new Guid(data),
-                        _ => length == 4
-                            ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(data)).AddMinutes(BitConverter.ToUInt16(data, 2))
-                            : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(data)).AddTicks(BitConverter.ToUInt32(data, 4) * TimeSpan.TicksPerSecond / 300),
+                        _ => new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(data)).AddTicks(BitConverter.ToUInt32(data, 4) * TimeSpan.TicksPerSecond / 300),
                     };
                 }
                 case 0x6C: // NUMERICN
