@@ -230,7 +230,7 @@ $$;
 CREATE FUNCTION dbo.sp_w_updMenuCardItem(branchguid uuid, menucardid int, menuitemcode text,
     menucarddescript text, menucarddescriptshort text, price numeric, price2 numeric, issubmenu boolean,
     levelno int, issoldout boolean, isspecial boolean, isactive boolean, ord int, kitchenid int,
-    foodimgbranchid int, foodimgid int, foodimg bytea, lastchanged bytea, parentmenucardid int DEFAULT NULL,
+    foodimgbranchid int, foodimgid int, foodimg bytea, lastchanged bytea, parentmenucardid int,
     imagename text DEFAULT NULL, modifiedby text DEFAULT NULL, OUT newfoodimgid int, OUT newlastchanged bytea)
 LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
@@ -447,15 +447,18 @@ END
 $$;
 
 CREATE FUNCTION int_uset.sp_w_updUser(userid int, loginname text, firstname text, lastname text, displayname text,
-    isactive boolean, usertype int, modifiedon timestamp, modifiedby text, OUT lastchanged bytea)
+    isactive boolean, usertype int, modifiedon timestamp, modifiedby text, INOUT lastchanged bytea)
 LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
     UPDATE int_uset.users u SET loginname = loginname, firstname = firstname, lastname = lastname,
         displayname = displayname, isactive = isactive, usertype = usertype, modifiedon = modifiedon,
         modifiedby = modifiedby, lastchanged = int8send(nextval('dbo.rowversion'))
-    WHERE u.userid = userid
+    WHERE u.userid = userid AND u.lastchanged = lastchanged
     RETURNING u.lastchanged INTO lastchanged;
+    IF NOT FOUND THEN
+        RAISE EXCEPTION 'User % was changed or removed by someone else', userid;
+    END IF;
 END
 $$;
 

@@ -231,7 +231,7 @@ namespace GardeTro.DalAdoFactory
                     cmd.CommandText = "dbo.sp_w_updMenuCardItem";
                     cmd.Parameters.AddWithValue("@BranchGuid", this.ApplicationContext.GetBranchGuid());
                     cmd.Parameters.AddWithValue("@MenuCardId", item.MenuCardId);
-                    cmd.Parameters.AddWithValue("@ParentMenuCardId", item.ParentMenuCardId);
+                    cmd.Parameters.AddWithValue("@ParentMenuCardId", item.ParentMenuCardId ?? (object)DBNull.Value);
                     cmd.Parameters.AddWithValue("@MenuItemCode", item.MenuItemCode);
                     cmd.Parameters.AddWithValue("@MenuCardDescript", item.MenuCardDescript);
                     cmd.Parameters.AddWithValue("@MenuCardDescriptShort", item.MenuCardDescriptShort);

@@ -8,11 +8,7 @@ namespace GardeTro.DalAdoFactory
 {
     public class MenuCardJSONInfoDal : ObjectFactory, IMenuCardJSONInfoDal
     {
-        /// <summary>
-        /// The field is static, so every construction replaces the connection string shared by all
-        /// instances, and the last constructed context wins.
-        /// </summary>
-        private static Database db;
+        private Database db;
         public MenuCardJSONInfoDal(Csla.ApplicationContext applicationContext) : base(applicationContext)
         {
             db = new Database(ApplicationContextExtender.GetConnStr(applicationContext));

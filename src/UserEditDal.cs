@@ -177,7 +177,8 @@ namespace GardeTro.DalAdoFactory
 
                     SqlParameter outputLastChanged = new SqlParameter("@LastChanged", SqlDbType.Timestamp)
                     {
-                        Direction = ParameterDirection.Output
+                        Direction = ParameterDirection.InputOutput,
+                        Value = item.LastChanged
                     };
                     cmd.Parameters.Add(outputLastChanged);
 

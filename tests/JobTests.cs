@@ -133,16 +133,17 @@ namespace GardeTro.DalAdoFactory.Tests
             Assert.Equal(new int?[] { 0, item.MenuCardId }, listed.Select(m => m.ParentMenuCardId));
             Assert.Equal(new int?[] { item.FoodImgId, 0 }, listed.Select(m => m.FoodImgId));
 
-            fetched.Price = 14m;
-            fetched.ModifiedBy = "test";
-            dal.Update(fetched);
-            Assert.NotEqual(item.LastChanged, fetched.LastChanged);
-            Assert.Equal(item.FoodImgId, fetched.FoodImgId);
+            // A root item right after insert: its parent is null.
+            item.Price = 14m;
+            item.ModifiedBy = "test";
+            dal.Update(item);
+            Assert.NotEqual(fetched.LastChanged, item.LastChanged);
+            Assert.Equal(fetched.FoodImgId, item.FoodImgId);
             Assert.Equal(14m, dal.Fetch(item.MenuCardId).Price);
 
             // A stale row version is refused.
-            item.ModifiedBy = "test";
-            Assert.Throws<SqlException>(() => dal.Update(item));
+            fetched.ModifiedBy = "test";
+            Assert.Throws<SqlException>(() => dal.Update(fetched));
 
             dal.Delete(child.MenuCardId);
             Assert.Null(dal.Fetch(child.MenuCardId));
@@ -154,6 +155,8 @@ namespace GardeTro.DalAdoFactory.Tests
             NewItem("JS-SPECIAL", special: true);
             NewItem("JS-HEADING", heading: true);
             var dal = f.Get<IMenuCardJSONInfoDal>();
+            // Another context's DAL leaves this one's connection alone.
+            new MenuCardJSONInfoDal(new Csla.ApplicationContext());
             var items = dal.Fetch("item");
             Assert.Contains("JS-SPECIAL", items.JsonResult);
             Assert.Contains("JS-HEADING", items.JsonResult);
@@ -255,6 +258,8 @@ namespace GardeTro.DalAdoFactory.Tests
             dal.Update(fetched);
             Assert.NotEqual(user.LastChanged, fetched.LastChanged);
             Assert.Equal("Ann L.", dal.Fetch(user.UserId).DisplayName);
+            user.ModifiedBy = "test";
+            Assert.Throws<SqlException>(() => dal.Update(user));
             Assert.ThrowsAny<SqlException>(() => NewUser("edit.user"));
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for SQL Server: a small TDS 7.4 server without TLS. LOGIN7 opens the PostgreSQL database
 // named by the login with the login's user name and password; an RPC call schema.proc(@A, @B) runs
 // SELECT * FROM schema.proc(a => $1, b => $2) and sends back its rows, or fills the call's output
-// parameters from the first row by name; a PostgreSQL error goes back as an ERROR token.
+// parameters from the first row by name (an output parameter that carries a value is passed in too);
+// a PostgreSQL error goes back as an ERROR token.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
@@ -202,7 +203,7 @@ namespace SqlServer
             }
 
             var parts = proc.Split('.');
-            var inputs = parameters.Where(x => !x.Output).ToList();
+            var inputs = parameters.Where(x => !x.Output || x.Value != null).ToList();
             string schema = parts.Length > 1 ? parts[^2] : "dbo";
             var names = inputs.Select(x => x.Name.TrimStart('@')).Append(schema).Append(parts[^1]);
             if (_pg == null || !names.All(Identifier.IsMatch))
