@@ -42,15 +42,15 @@ namespace GardeTro.DalAdoFactory
                     command.Parameters.AddWithValue("@Iid", item.Iid);
                     command.Parameters.AddWithValue("@ModifiedOn", System.DateTime.Now);
                     command.Parameters.AddWithValue("@ModifiedBy", item.ModifiedBy);
-                    SqlParameter paramRedirection = new SqlParameter("@LStatus", SqlDbType.Int);
-                    paramRedirection.Direction = ParameterDirection.Output;
-                    command.Parameters.Add(paramRedirection);
-                    paramRedirection = new SqlParameter("@LogUID", SqlDbType.Int);
-                    paramRedirection.Direction = ParameterDirection.Output;
-                    command.Parameters.Add(paramRedirection);
-                    paramRedirection = new SqlParameter("@LogLevel", SqlDbType.Int);
-                    paramRedirection.Direction = ParameterDirection.Output;
-                    command.Parameters.Add(paramRedirection);
+                    SqlParameter param = new SqlParameter("@LStatus", SqlDbType.Int);
+                    param.Direction = ParameterDirection.Output;
+                    command.Parameters.Add(param);
+                    param = new SqlParameter("@LogUID", SqlDbType.Int);
+                    param.Direction = ParameterDirection.Output;
+                    command.Parameters.Add(param);
+                    param = new SqlParameter("@LogLevel", SqlDbType.Int);
+                    param.Direction = ParameterDirection.Output;
+                    command.Parameters.Add(param);
 
                     command.ExecuteNonQuery();
                     item.LStatus = (int)command.Parameters["@LStatus"].Value;

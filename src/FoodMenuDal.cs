@@ -41,9 +41,9 @@ namespace GardeTro.DalAdoFactory
 
                         while (dr.Read())
                         {
-                            int idxFIMG = dr.GetOrdinal("FoodImg");
+                            int fieldOrdinal = dr.GetOrdinal("FoodImg");
 
-                            byte[] img = (byte[])dr.GetValue(idxFIMG);
+                            byte[] img = (byte[])dr.GetValue(fieldOrdinal);
 
                             lItem.Add(
                                 new FoodMenuDto

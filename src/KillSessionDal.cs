@@ -34,9 +34,9 @@ namespace GardeTro.DalAdoFactory
                     command.CommandType = CommandType.StoredProcedure;
                     command.CommandText = "int_uset.sp_w_updKillSession";
                     command.Parameters.AddWithValue("@LoginName", item.LogName);
-                    SqlParameter paramRedirection = new SqlParameter("@ErrNo", SqlDbType.Int);
-                    paramRedirection.Direction = ParameterDirection.Output;
-                    command.Parameters.Add(paramRedirection);
+                    SqlParameter param = new SqlParameter("@ErrNo", SqlDbType.Int);
+                    param.Direction = ParameterDirection.Output;
+                    command.Parameters.Add(param);
 
                     command.ExecuteNonQuery();
                     item.ErrNo = (int)command.Parameters["@ErrNo"].Value;

@@ -47,15 +47,15 @@ namespace GardeTro.DalAdoFactory
                         {
                             // A fresh 8-byte buffer per row, since each DTO keeps its own array
                             // reference.
-                            var LastChanged = new byte[8];
-                            dr.GetBytes("LastChanged", 0, LastChanged, 0, 8);
+                            var lastChanged = new byte[8];
+                            dr.GetBytes("LastChanged", 0, lastChanged, 0, 8);
                             actual.Add(new RoleDto
                             {
                                 RoleId = dr.GetInt32("RoleId"),
                                 RoleName = dr.GetString("Name"),
                                 RoleRank = dr.GetInt32("Rank"),
                                 RoleType = dr.GetInt32("RoleType"),
-                                LastChanged = LastChanged
+                                LastChanged = lastChanged
                             });
                         }
                     }
@@ -84,15 +84,15 @@ namespace GardeTro.DalAdoFactory
                     {
                         while (dr.Read())
                         {
-                            byte[] LastChanged = new byte[8];
-                            dr.GetBytes("LastChanged", 0, LastChanged, 0, 8);
+                            byte[] lastChanged = new byte[8];
+                            dr.GetBytes("LastChanged", 0, lastChanged, 0, 8);
                             actual.Add(new RoleDto
                             {
                                 RoleId = dr.GetInt32("RoleId"),
                                 RoleName = dr.GetString("Name"),
                                 RoleRank = dr.GetInt32("Rank"),
                                 RoleType = dr.GetInt32("RoleType"),
-                                LastChanged = LastChanged
+                                LastChanged = lastChanged
                             });
                         }
                     }

@@ -21,7 +21,7 @@ namespace GardeTro.DalAdoFactory
         }
         public List<RunningSessionDto> Fetch()
         {
-            var nSS = new List<RunningSessionDto>();
+            var sessions = new List<RunningSessionDto>();
             using (var cnn = new SqlConnection(db.ConnectionString))
             {
                 cnn.Open();
@@ -36,7 +36,7 @@ namespace GardeTro.DalAdoFactory
                         // Zero rows gives an empty list, never null.
                         while (dr.Read())
                         {
-                            nSS.Add(new RunningSessionDto
+                            sessions.Add(new RunningSessionDto
                             {
                                 UserId = dr.GetInt32("UserId"),
                                 LoginName = dr.GetString("LoginName"),
@@ -49,7 +49,7 @@ namespace GardeTro.DalAdoFactory
                     }
                 }
             }
-            return nSS;
+            return sessions;
         }
     }
 }

@@ -45,7 +45,7 @@ namespace GardeTro.DalAdoFactory
             {
                 if (loginuser.IsAuthenticated == true)
                 {
-                    loginuser.Roles = FethcUserRoles(loginuser.UserId);
+                    loginuser.Roles = FetchUserRoles(loginuser.UserId);
                 }
             }
             return loginuser;
@@ -65,7 +65,7 @@ namespace GardeTro.DalAdoFactory
             {
                 if (loginuser.IsAuthenticated == true)
                 {
-                    loginuser.Roles = FethcUserRoles(loginuser.UserId);
+                    loginuser.Roles = FetchUserRoles(loginuser.UserId);
                 }
             }
             return loginuser;
@@ -75,7 +75,7 @@ namespace GardeTro.DalAdoFactory
         /// Returns role names for the user in reader order; a user with no roles gets an empty
         /// array, not null.
         /// </summary>
-        private string[] FethcUserRoles(int userId)
+        private string[] FetchUserRoles(int userId)
         {
             var item = new List<string>();
 

@@ -33,8 +33,8 @@ namespace GardeTro.DalAdoFactory.Security
         /// </summary>
         public List<MenuDto> Fetch()
         {
-            var nSS = new List<MenuDto>();
-                return nSS;
+            var menus = new List<MenuDto>();
+                return menus;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace GardeTro.DalAdoFactory.Security
         /// </summary>
         public List<MenuDto> Fetch(string username)
         {
-            var nSS = new List<MenuDto>();
+            var menus = new List<MenuDto>();
             using (var cnn = new SqlConnection(db.ConnectionString))
             {
                 cnn.Open();
@@ -56,10 +56,10 @@ namespace GardeTro.DalAdoFactory.Security
                     {
                         // Opened for writing while rows load, then set read-only once reading
                         // completes.
-                        SetIsReadOnly(nSS, false);
+                        SetIsReadOnly(menus, false);
                         while (dr.Read())
                         {
-                            nSS.Add(new MenuDto
+                            menus.Add(new MenuDto
                             {
                                 MenuId = dr.GetString("MenuId"),
                                 MenuParentId = dr.GetString("MenuParentId"),
@@ -71,11 +71,11 @@ namespace GardeTro.DalAdoFactory.Security
                                 MenuLevel = dr.GetInt32("MenuLevel")
                             });
                         }
-                        SetIsReadOnly(nSS, true);
+                        SetIsReadOnly(menus, true);
                     }
                 }
             }
-            return nSS;
+            return menus;
         }
     }
 }

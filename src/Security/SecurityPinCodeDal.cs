@@ -28,8 +28,8 @@ namespace GardeTro.DalAdoFactory.Security
         /// </summary>
         public List<SecurityPinDto> Fetch()
         {
-            var nSS = new List<SecurityPinDto>();
-            return nSS;
+            var pins = new List<SecurityPinDto>();
+            return pins;
         }
 
         /// <summary>
