@@ -8,21 +8,12 @@ namespace GardeTro.DalAdoFactory
     {
         public static IDatabaseSettings GetConnStr(this ApplicationContext applicationContext)
         {
-
-            string verBase = string.Empty;
-            string verCat = string.Empty;
-            string verPrivate = string.Empty;
-            string verToken = string.Empty;
-            verBase = (string)applicationContext!.ClientContext.GetValueOrNull("VarBase");
-            verCat = (string)applicationContext!.ClientContext.GetValueOrNull("VarCat");
-            verPrivate = (string)applicationContext!.ClientContext.GetValueOrNull("VarPrivate");
-            verToken = (string)applicationContext!.ClientContext.GetValueOrNull("VarToken");
             DatabaseSettings databaseSettings = new DatabaseSettings
             {
-                VerBase = verBase,
-                VerCat = verCat,
-                VerPrivate = verPrivate,
-                VerToken = verToken,
+                VerBase = (string)applicationContext!.ClientContext.GetValueOrNull("VarBase"),
+                VerCat = (string)applicationContext!.ClientContext.GetValueOrNull("VarCat"),
+                VerPrivate = (string)applicationContext!.ClientContext.GetValueOrNull("VarPrivate"),
+                VerToken = (string)applicationContext!.ClientContext.GetValueOrNull("VarToken"),
             };
 
             return databaseSettings;

@@ -38,8 +38,7 @@ namespace GardeTro.DalAdoFactory
         /// </summary>
         public LoginResult Fetch(string username, byte[] password, bool bothEqual)
         {
-            LoginResult loginuser;
-            loginuser = new CALLARELMembership().LoginUser(username, password, bothEqual);
+            LoginResult loginuser = new CALLARELMembership().LoginUser(username, password, bothEqual);
 
             if (loginuser != null)
             {
@@ -58,8 +57,7 @@ namespace GardeTro.DalAdoFactory
         /// </summary>
         public async Task<LoginResult> FetchAsync(string username, byte[] password, bool bothEqual)
         {
-            LoginResult loginuser;
-            loginuser = await new CALLARELMembership().LoginUserAsync(username, password, bothEqual);
+            LoginResult loginuser = await new CALLARELMembership().LoginUserAsync(username, password, bothEqual);
 
             if (loginuser != null)
             {
@@ -108,9 +106,7 @@ namespace GardeTro.DalAdoFactory
 
         public LogoutResult Update(string username)
         {
-            LogoutResult loginuser;
-            loginuser = new CALLARELMembership().LogoutUser(username);
-            return loginuser;
+            return new CALLARELMembership().LogoutUser(username);
         }
 
         /// <summary>
@@ -119,9 +115,7 @@ namespace GardeTro.DalAdoFactory
         /// </summary>
         public async Task<LogoutResult> UpdateAsync(string username)
         {
-            LogoutResult loginuser;
-            loginuser = new CALLARELMembership().LogoutUser(username);
-            return loginuser;
+            return new CALLARELMembership().LogoutUser(username);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace GardeTro.DalAdoFactory
                             // A SQL timestamp is always 8 bytes, so a fixed buffer holds it whole;
                             // the returned length is not checked.
                             byte[] lastChanged = new byte[8];
-                            var length = dr.GetBytes("LastChanged", 0, lastChanged, 0, 8);
+                            dr.GetBytes("LastChanged", 0, lastChanged, 0, 8);
 
                             item = new UserDto
                             {

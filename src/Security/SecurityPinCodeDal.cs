@@ -16,7 +16,6 @@ namespace GardeTro.DalAdoFactory.Security
     public class SecurityPinCodeDal : ObjectFactory, ISecurityPinDal 
     {
         private Database db;
-        private readonly Csla.ApplicationContext _applicationContext;
 
         public SecurityPinCodeDal(IConfiguration configuration, Csla.ApplicationContext applicationContext) : base(applicationContext)
         {
